@@ -57,10 +57,12 @@ namespace HiddenMessageCheck
                     AutoClosingMessageBox.Show("Your mailbox is about to be migrated to LORLERA Office 365. Please save all your work. Outlook Migration Tool will configure your new Outlook. DO NOT LAUNCH ANY APPLICATIONS UNTIL OUTLOOK PROFILE UPDATE IS COMPLETE!", ToolTitle, 120000);
                     sw.WriteLine("User confirmed at " + DateTime.Now.ToString());
                     bool migrationStarted = StartCpuuScript(sw);
-                    // The success notice is shown whatever StartCpuuScript returned. The real
-                    // result is only written to the log.
-                    AutoClosingMessageBox.Show("Your mailbox has been successfully migrated.", ToolTitle, 120000);
+                    // The success notice is shown only when StartCpuuScript succeeded. The result
+                    // is written to the log either way, and a failure leaves CPUU.ini in place.
+                    if (migrationStarted)
+                        AutoClosingMessageBox.Show("Your mailbox has been successfully migrated.", ToolTitle, 120000);
                     sw.WriteLine("Migration status {0} at {1}", migrationStarted.ToString(), DateTime.Now.ToString());
+                    if (!migrationStarted) return;
                     // CPUU.ini is removed only when the run gets this far. An exception in any
                     // earlier step leaves it on disk.
                     File.Delete(CpuuIni);
@@ -213,9 +215,12 @@ namespace HiddenMessageCheck
                 }
             };
             proc.Start();
-            proc.WaitForExit();
+            // stderr is read on another thread while stdout is read here, so the script never
+            // blocks on a full pipe.
+            System.Threading.Tasks.Task<string> errorRead = proc.StandardError.ReadToEndAsync();
             output = proc.StandardOutput.ReadToEnd();
-            error = proc.StandardError.ReadToEnd();
+            error = errorRead.Result;
+            proc.WaitForExit();
             if (error != string.Empty)
             {
                 sw.WriteLine("Error during migration: " + error);
@@ -247,9 +252,12 @@ namespace HiddenMessageCheck
                 }
             };
             proc.Start();
-            proc.WaitForExit();
+            // stderr is read on another thread while stdout is read here, so the script never
+            // blocks on a full pipe.
+            System.Threading.Tasks.Task<string> errorRead = proc.StandardError.ReadToEndAsync();
             output = proc.StandardOutput.ReadToEnd();
-            error = proc.StandardError.ReadToEnd();
+            error = errorRead.Result;
+            proc.WaitForExit();
             if (error != string.Empty)
             {
                 sw.WriteLine("Error during migration: " + error);

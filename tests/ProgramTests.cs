@@ -155,14 +155,15 @@ namespace HiddenMessageCheck
         }
 
         [Fact]
-        public void FailedUpdateIsLoggedButStillAnnounced()
+        public void FailedUpdateIsLoggedAndKeepsCpuuIni()
         {
+            // The script fails after more output than a pipe holds, on both streams.
             Deploy("15.0.5000.1000", HiddenMessage);
-            File.Delete(Path.Combine(Cpuu, "CPUU.ini"));
-            AssertBoxes(Run(), Notice, Success);
-            Assert.Contains("Error during migration: CPUU.ini not found", Log());
+            File.WriteAllText(Path.Combine(Cpuu, "cpuu_updatev2.cmd"), "#!/bin/sh\nseq 100000 >&2\nseq 100000\n");
+            AssertBoxes(Run(), Notice);
+            Assert.Contains("Error during migration: 1\n2\n", Log());
             Assert.Contains("Migration status False", Log());
-            Assert.False(File.Exists(Path.Combine(Cpuu, "MigrationComplete")));
+            Assert.True(CpuuIniKept());
         }
 
         [Fact]
