@@ -14,7 +14,7 @@ namespace HiddenMessageCheck
     /// </summary>
     class CheckForMessage
     {
-        private static readonly string LogFile = Path.GetTempPath().ToString() + @"\CPUU\Logs\" + "LogFile.txt";
+        private static readonly string LogFile = Path.GetTempPath() + @"\CPUU\Logs\LogFile.txt";
         
         // Wrapper method to handle deciding whether Outlook is running, and whether there is a pending hidden message.
         public static bool FoundMessage(StreamWriter sw)           

@@ -12,20 +12,20 @@ namespace HiddenMessageCheck
         /// already ends in a separator, so the paths hold a doubled backslash, which Windows path
         /// handling accepts.
         /// </summary>
-        static readonly string CheckIfComplete = Path.GetTempPath().ToString() + @"\CPUU\CheckIfComplete.bat";
-        static readonly string CheckOutlook2016 = Path.GetTempPath().ToString() + @"\CPUU\CheckOutlook2016.bat";
-        static readonly string CheckOutlook2013 = Path.GetTempPath().ToString() + @"\CPUU\CheckOutlook2013.bat";
-        static readonly string CheckOutlook2013Version = Path.GetTempPath().ToString() + @"\CPUU\CheckOutlook2013Version.bat";
-        static readonly string CheckOutlook2010 = Path.GetTempPath().ToString() + @"\CPUU\CheckOutlook2010.bat";
-        static readonly string CheckOutlook2010SP2 = Path.GetTempPath().ToString() + @"\CPUU\CheckOutlook2010SP2.bat";
+        static readonly string CheckIfComplete = Path.GetTempPath() + @"\CPUU\CheckIfComplete.bat";
+        static readonly string CheckOutlook2016 = Path.GetTempPath() + @"\CPUU\CheckOutlook2016.bat";
+        static readonly string CheckOutlook2013 = Path.GetTempPath() + @"\CPUU\CheckOutlook2013.bat";
+        static readonly string CheckOutlook2013Version = Path.GetTempPath() + @"\CPUU\CheckOutlook2013Version.bat";
+        static readonly string CheckOutlook2010 = Path.GetTempPath() + @"\CPUU\CheckOutlook2010.bat";
+        static readonly string CheckOutlook2010SP2 = Path.GetTempPath() + @"\CPUU\CheckOutlook2010SP2.bat";
         /// <summary>
         /// Compared as a prefix of the script output, not parsed as a version.
         /// </summary>
         static readonly string CheckOutlook2010SP2DisplayValue = @"14.0.7015.1000";
-        static readonly string StartCpuu = Path.GetTempPath().ToString() + @"\CPUU\StartCpuu.bat";
-        static readonly string CpuuIni = Path.GetTempPath().ToString() + @"\CPUU\CPUU.ini";
-        static readonly string CpuuScript = Path.GetTempPath().ToString() + @"\CPUU\cpuu_updatev2.cmd";
-        static readonly string LogFile = Path.GetTempPath().ToString() + @"\CPUU\Logs\" + "LogFile.txt";
+        static readonly string StartCpuu = Path.GetTempPath() + @"\CPUU\StartCpuu.bat";
+        static readonly string CpuuIni = Path.GetTempPath() + @"\CPUU\CPUU.ini";
+        static readonly string CpuuScript = Path.GetTempPath() + @"\CPUU\cpuu_updatev2.cmd";
+        static readonly string LogFile = Path.GetTempPath() + @"\CPUU\Logs\LogFile.txt";
         static readonly string ToolTitle = "Outlook Migration Tool V 1.1";
 
         static void Main(string[] args)
