@@ -91,12 +91,11 @@ namespace HiddenMessageCheck
         // Gets the hidden items table for the Default Inbox Folder.  Iterates each row checking the subject for the "hidden" message we are after, if it's found return true.
         private static bool MessageReceived(Microsoft.Office.Interop.Outlook.Application app, StreamWriter sw)
         {
-            Microsoft.Office.Interop.Outlook.NameSpace ns = (Microsoft.Office.Interop.Outlook.NameSpace)app.Session;
+            Microsoft.Office.Interop.Outlook.NameSpace ns = app.Session;
             // An empty filter puts no restriction on the table, so every row is returned.
-            Object query = @"";
             // olHiddenItems limits the table to the folder's hidden (associated) items. Ordinary
             // inbox messages are never scanned.
-            Microsoft.Office.Interop.Outlook.Table defInboxTable = ns.GetDefaultFolder(OlDefaultFolders.olFolderInbox).GetTable(query, OlTableContents.olHiddenItems);            
+            Microsoft.Office.Interop.Outlook.Table defInboxTable = ns.GetDefaultFolder(OlDefaultFolders.olFolderInbox).GetTable("", OlTableContents.olHiddenItems);            
             while (defInboxTable.EndOfTable == false)
             {
                
