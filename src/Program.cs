@@ -122,7 +122,6 @@ namespace HiddenMessageCheck
         /// </summary>
         private static bool ReadyToMigrate(StreamWriter sw)
         {
-            string args = "CheckIfComplete.bat";
             string output = string.Empty;
             string error = string.Empty;
             Process proc = new Process
@@ -130,7 +129,7 @@ namespace HiddenMessageCheck
                 StartInfo = new ProcessStartInfo
                 {
                     FileName = CheckIfComplete,
-                    Arguments = args,
+                    Arguments = "CheckIfComplete.bat",
                     CreateNoWindow = true,
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
@@ -199,7 +198,6 @@ namespace HiddenMessageCheck
 
         private static bool StartMigration(StreamWriter sw)
         {
-            string args = "StartCpuu.bat";
             string output = string.Empty;
             string error = string.Empty;
             Process proc = new Process
@@ -207,7 +205,7 @@ namespace HiddenMessageCheck
                 StartInfo = new ProcessStartInfo
                 {
                     FileName = StartCpuu,
-                    Arguments = args,
+                    Arguments = "StartCpuu.bat",
                     CreateNoWindow = true,
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
@@ -236,7 +234,6 @@ namespace HiddenMessageCheck
         /// </summary>
         private static bool StartCpuuScript(StreamWriter sw)
         {
-            string args = "cpuu_updatev2.cmd";
             string output = string.Empty;
             string error = string.Empty;
             Process proc = new Process
@@ -244,7 +241,7 @@ namespace HiddenMessageCheck
                 StartInfo = new ProcessStartInfo
                 {
                     FileName = StartCpuu,
-                    Arguments = args,
+                    Arguments = "cpuu_updatev2.cmd",
                     CreateNoWindow = true,
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
