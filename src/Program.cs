@@ -156,10 +156,10 @@ namespace HiddenMessageCheck
         }
 
         /// <summary>
-        /// fileName is the script that runs. path is only passed to it as its argument. True needs
+        /// fileName is the script that runs, and arguments its command line. True needs
         /// stdout to start with ValueCheck, and stderr is logged only when there is no match.
         /// </summary>
-        private static bool CheckRegistryWithBat(string fileName, string path, StreamWriter sw, string ValueCheck)
+        private static bool CheckRegistryWithBat(string fileName, string arguments, StreamWriter sw, string ValueCheck)
         {
             string output = string.Empty, error = string.Empty;
 
@@ -168,7 +168,7 @@ namespace HiddenMessageCheck
                 StartInfo = new ProcessStartInfo
                 {
                     FileName = fileName,
-                    Arguments = path,
+                    Arguments = arguments,
                     CreateNoWindow = true,
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
